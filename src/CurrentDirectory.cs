@@ -26,7 +26,7 @@ namespace MathcadFileAccess.Functions
 		
 		public CurrentDirectory(int childCount)
 		{
-			info = new Term("CurrentDirectory", TermType.function, childCount);
+			info = new Term("CurrentDirectory", TermType.Function, childCount);
 		}
 		
 		public SMath.Manager.TermInfo GetTermInfo(string lang)

@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 using SMath.Math;
 using SMath.Manager;
-using SMath.Math.Abstract;
-using SMath.Math.Programming;
 using SMath.Math.Numeric;
 using System.IO;
-using SMath.Math.Matrix;
 
 namespace MathcadFileAccess.Functions
 {

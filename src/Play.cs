@@ -2,12 +2,9 @@ using System;
 using System.Linq;
 using SMath.Math;
 using SMath.Manager;
-using SMath.Math.Abstract;
-using SMath.Math.Programming;
 using SMath.Math.Numeric;
 using System.IO;
 using System.Media;
-using SMath.Math.Matrix;
 
 namespace MathcadFileAccess.Functions
 {

@@ -45,7 +45,7 @@ namespace MathcadFileAccess.Functions
 		
 		public READBIN(int childCount)
 		{
-			info = new Term("READBIN", TermType.function, childCount);
+			info = new Term("READBIN", TermType.Function, childCount);
 		}
 		
 		public SMath.Manager.TermInfo GetTermInfo(string lang)

@@ -51,5 +51,10 @@ namespace MathcadFileAccess.Functions
         {
             return true;
         }
+
+        public bool NumericEvaluation(Term value, TNumber[] args, ref TNumber result)
+        {
+            return true;
+        }
     }
 }

@@ -28,7 +28,7 @@ namespace MathcadFileAccess.Functions
 		
 		public READWAV(int childCount)
 		{
-			info = new Term("READWAV", TermType.function, childCount);
+			info = new Term("READWAV", TermType.Function, childCount);
 		}
 		
 		public SMath.Manager.TermInfo GetTermInfo(string lang)

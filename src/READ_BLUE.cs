@@ -30,7 +30,7 @@ namespace MathcadFileAccess.Functions
 		
 		public READ_BLUE(int childCount)
 		{
-			info = new Term("READ_BLUE", TermType.function, childCount);
+			info = new Term("READ_BLUE", TermType.Function, childCount);
 		}
 		
 		public SMath.Manager.TermInfo GetTermInfo(string lang)

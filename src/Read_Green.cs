@@ -26,7 +26,7 @@ namespace MathcadFileAccess.Functions
 
         public READ_GREEN(int childCount)
         {
-            info = new Term("READ_GREEN", TermType.FUNCTION, childCount);
+            info = new Term("READ_GREEN", TermType.Function, childCount);
         }
         public SMath.Manager.TermInfo GetTermInfo(string lang)
         {

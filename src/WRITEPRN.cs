@@ -29,7 +29,7 @@ namespace MathcadFileAccess.Functions
 		
 		public WRITEPRN(int childCount)
 		{
-			info = new Term("WRITEPRN", TermType.function, childCount);
+			info = new Term("WRITEPRN", TermType.Function, childCount);
 		}
 		
 		public SMath.Manager.TermInfo GetTermInfo(string lang)

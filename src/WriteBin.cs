@@ -22,7 +22,7 @@ namespace MathcadFileAccess.Functions
 
         public WRITEBIN(int childCount)
         {
-            info = new Term("WRITEBIN", TermType.FUNCTION, childCount);
+            info = new Term("WRITEBIN", TermType.Function, childCount);
         }
         public SMath.Manager.TermInfo GetTermInfo(string lang)
         {
