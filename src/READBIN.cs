@@ -98,6 +98,12 @@ namespace MathcadFileAccess.Functions
 					throw new ArgumentOutOfRangeException("First argument must be a string");
 				}
 				
+				// A bare file name is resolved against the worksheet folder before the existence
+				// check.
+				if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text))) {
+					filename.Text = Path.Combine(Path.GetDirectoryName(context.FileName), filename.Text);
+				}
+				
 				if (!File.Exists(filename.Text)) {
 					throw new FileNotFoundException($"File not found: {filename.Text}");
 				}
@@ -128,20 +134,7 @@ namespace MathcadFileAccess.Functions
 					throw new ArgumentOutOfRangeException($"Unknown file type: \"{filetype}\"");
 				}
 				
-				EndianAwareBinaryReader reader;
-				
-				// A bare file name is resolved against the worksheet folder after the existence
-				// check has used the name as given.
-				if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text))) {
-					
-					var fullPath = Path.Combine(Path.GetDirectoryName(context.FileName), filename.Text);
-					reader = new EndianAwareBinaryReader(File.Open(fullPath, FileMode.Open, FileAccess.Read), (endian != 0) ? false : true);
-					
-				} else {
-					
-					reader = new EndianAwareBinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read), (endian != 0) ? false : true);
-					
-				}
+				var reader = new EndianAwareBinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read), (endian != 0) ? false : true);
 				
 				reader.BaseStream.Seek(skip, SeekOrigin.Begin);
 				
