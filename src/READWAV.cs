@@ -61,6 +61,11 @@ namespace MathcadFileAccess.Functions
 			
 			filename.Text = filename.Text.Replace("\"", "");
 			
+			// A bare file name is resolved against the worksheet folder before the existence check.
+			if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text))) {
+				filename.Text = Path.Combine(Path.GetDirectoryName(context.FileName), filename.Text);
+			}
+			
 			if (!File.Exists(filename.Text)) {
 				throw new FileNotFoundException($"File not found: {filename.Text}");
 			}
@@ -71,20 +76,7 @@ namespace MathcadFileAccess.Functions
 			// directly follows a 16-byte fmt chunk.
 			int sizeOfHeader = Marshal.SizeOf(header);
 			
-			BinaryReader reader;
-			
-			// A bare file name is resolved against the worksheet folder, but the existence check
-			// above used the name as given.
-			if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text))) {
-				
-				var fullPath = Path.Combine(Path.GetDirectoryName(context.FileName), filename.Text);
-				reader = new BinaryReader(File.Open(fullPath, FileMode.Open, FileAccess.Read));
-				
-			} else {
-				
-				reader = new BinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read));
-				
-			}
+			var reader = new BinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read));
 			
 			byte[] buffer = new byte[sizeOfHeader];
 			reader.Read(buffer, 0, sizeOfHeader);

@@ -65,22 +65,15 @@ namespace MathcadFileAccess.Functions
 				} else {
 					var path = filename.Text.Replace("\"", "");
 					
+					// A bare file name is resolved against the folder of the open worksheet,
+					// not the process working directory, before the existence check.
+					if (string.IsNullOrEmpty(Path.GetDirectoryName(path))) {
+						path = Path.Combine(Path.GetDirectoryName(context.FileName), path);
+					}
+					
 					if (File.Exists(path)) {
 						
-						Bitmap img;
-						
-						// A bare file name is resolved against the folder of the open worksheet,
-						// not the process working directory.
-						if (string.IsNullOrEmpty(Path.GetDirectoryName(path))) {
-							
-							var fullPath = Path.Combine(Path.GetDirectoryName(context.FileName), path);
-							img = (Bitmap)Image.FromFile(fullPath);
-							
-						} else {
-							
-							img = (Bitmap)Image.FromFile(path);
-							
-						}
+						var img = (Bitmap)Image.FromFile(path);
 						
 						// Only these two formats have one byte per channel with blue first, which
 						// the indexing below depends on.

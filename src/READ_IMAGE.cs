@@ -60,23 +60,14 @@ namespace MathcadFileAccess.Functions
                     if (expression.isText)
                     {
                         var path1 = expression.Text.Replace("\"", "");
+                        // A bare filename is resolved against the folder of the current
+                        // worksheet file before the existence check.
+                        if (String.IsNullOrEmpty(Path.GetDirectoryName(path1)))
+                            path1 = Path.Combine(Path.GetDirectoryName(context.FileName), path1);
                         if (File.Exists(path1))
                         {
-
-                            Bitmap bitmap;
-
-                            // A bare filename is resolved against the folder of the current
-                            // worksheet file.
-                            if (String.IsNullOrEmpty(Path.GetDirectoryName(path1)))
-                            {
-
-                                var p = Path.Combine(Path.GetDirectoryName(context.FileName), path1);
-
-                                // The cast throws for images that are not bitmaps.
-                                bitmap = (Bitmap)Image.FromFile(p);
-                            }
-                            else
-                                bitmap = (Bitmap)Image.FromFile(path1);
+                            // The cast throws for images that are not bitmaps.
+                            var bitmap = (Bitmap)Image.FromFile(path1);
 
                             // Only these two layouts are read byte by byte below. 32bpp images
                             // with alpha and indexed images are rejected.
