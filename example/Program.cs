@@ -39,8 +39,7 @@ static class Program
             if (plugin.ExpressionEvaluation(root, args, ref context, ref result) && result == null)
             {
                 TNumber number = null;
-                Store store = context;
-                plugin.NumericEvaluation(root, args.Select(a => Expression.Calculate(a, store)).ToArray(), ref number);
+                plugin.NumericEvaluation(root, args.Select(a => Expression.Calculate(a, context)).ToArray(), ref number);
                 result = number.obj.ToTerms();
             }
             Console.WriteLine(Converter.ToString(Converter.ToMItem(result)));

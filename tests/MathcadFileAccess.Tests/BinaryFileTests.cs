@@ -4,11 +4,8 @@ using Xunit;
 
 namespace MathcadFileAccess.Tests
 {
-    public class BinaryFileTests
+    public class BinaryFileTests : WorksheetTest
     {
-        private readonly string folder = Host.NewFolder();
-        private string Sheet { get { return Path.Combine(folder, "sheet.sm"); } }
-
         [Fact]
         public void Big_endian_round_trip_beside_the_worksheet()
         {

@@ -3,11 +3,8 @@ using Xunit;
 
 namespace MathcadFileAccess.Tests
 {
-    public class ExpressionFileTests
+    public class ExpressionFileTests : WorksheetTest
     {
-        private readonly string folder = Host.NewFolder();
-        private string Sheet { get { return Path.Combine(folder, "sheet.sm"); } }
-
         [Fact]
         public void A_matrix_written_by_wfile_is_read_back_by_rfile()
         {

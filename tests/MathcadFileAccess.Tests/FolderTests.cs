@@ -6,11 +6,8 @@ using Xunit;
 namespace MathcadFileAccess.Tests
 {
     [Collection("Working directory")]
-    public class FolderTests
+    public class FolderTests : WorksheetTest
     {
-        private readonly string folder = Host.NewFolder();
-        private string Sheet { get { return Path.Combine(folder, "sheet.sm"); } }
-
         [Fact]
         public void CurrentDirectory_sets_an_existing_folder_and_returns_the_current_one()
         {

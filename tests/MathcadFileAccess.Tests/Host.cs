@@ -10,18 +10,25 @@ using Xunit;
 namespace MathcadFileAccess.Tests
 {
     /// <summary>
+    /// A test whose worksheet lies in a new folder of its own, deleted after the test.
+    /// </summary>
+    public abstract class WorksheetTest : IDisposable
+    {
+        protected readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+
+        protected string Sheet { get { return Path.Combine(folder, "sheet.sm"); } }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>
     /// Calls the plug-in's functions as the example host does.
     /// </summary>
     static class Host
     {
-        /// <summary>
-        /// A new empty folder for a worksheet and its files.
-        /// </summary>
-        public static string NewFolder()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-        }
-
         public static Plugin Start()
         {
             var plugin = new Plugin();

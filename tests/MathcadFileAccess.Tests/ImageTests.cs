@@ -6,11 +6,8 @@ using Xunit;
 
 namespace MathcadFileAccess.Tests
 {
-    public class ImageTests
+    public class ImageTests : WorksheetTest
     {
-        private readonly string folder = Host.NewFolder();
-        private string Sheet { get { return Path.Combine(folder, "sheet.sm"); } }
-
         private void Save(string name, PixelFormat format, ImageFormat fileFormat, Color[,] pixels)
         {
             using (var bitmap = new Bitmap(pixels.GetLength(1), pixels.GetLength(0), format))

@@ -7,11 +7,8 @@ using Xunit;
 namespace MathcadFileAccess.Tests
 {
     [Collection("Working directory")]
-    public class SoundTests
+    public class SoundTests : WorksheetTest
     {
-        private readonly string folder = Host.NewFolder();
-        private string Sheet { get { return Path.Combine(folder, "sheet.sm"); } }
-
         /// <summary>
         /// Writes a WAV file of 8000 frames a second beside the worksheet.
         /// </summary>
