@@ -56,7 +56,7 @@ namespace MathcadFileAccess.Functions
 			}
             // A missing file raises an exception here rather than inside the player.
             if (!File.Exists(filename)) throw new Exception("File not found: " + filename);
-            var player = new System.Media.SoundPlayer() { SoundLocation = filename };
+            using var player = new System.Media.SoundPlayer() { SoundLocation = filename };
 			player.Load();
 			// Playback is synchronous, so evaluation blocks until the sound finishes. The function
 			// always returns 1 on success.

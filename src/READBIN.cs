@@ -100,7 +100,7 @@ namespace MathcadFileAccess.Functions
 				
 				// A bare file name is resolved against the worksheet folder before the existence
 				// check.
-				if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text))) {
+				if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text)) && !string.IsNullOrEmpty(context.FileName)) {
 					filename.Text = Path.Combine(Path.GetDirectoryName(context.FileName), filename.Text);
 				}
 				
@@ -134,7 +134,7 @@ namespace MathcadFileAccess.Functions
 					throw new ArgumentOutOfRangeException($"Unknown file type: \"{filetype}\"");
 				}
 				
-				var reader = new EndianAwareBinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read), (endian != 0) ? false : true);
+				using var reader = new EndianAwareBinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read), (endian != 0) ? false : true);
 				
 				reader.BaseStream.Seek(skip, SeekOrigin.Begin);
 				

@@ -62,7 +62,7 @@ namespace MathcadFileAccess.Functions
 			filename.Text = filename.Text.Replace("\"", "");
 			
 			// A bare file name is resolved against the worksheet folder before the existence check.
-			if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text))) {
+			if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text)) && !string.IsNullOrEmpty(context.FileName)) {
 				filename.Text = Path.Combine(Path.GetDirectoryName(context.FileName), filename.Text);
 			}
 			
@@ -76,7 +76,7 @@ namespace MathcadFileAccess.Functions
 			// directly follows a 16-byte fmt chunk.
 			int sizeOfHeader = Marshal.SizeOf(header);
 			
-			var reader = new BinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read));
+			using var reader = new BinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read));
 			
 			byte[] buffer = new byte[sizeOfHeader];
 			reader.Read(buffer, 0, sizeOfHeader);
@@ -86,6 +86,7 @@ namespace MathcadFileAccess.Functions
 			// Fields are filled in declaration order from the raw bytes, so the field order in
 			// WavHeader must match the file layout.
 			Marshal.PtrToStructure(headerPointer, header);
+			Marshal.FreeHGlobal(headerPointer);
 			
 			if (header.AudioFormat != 1) {
 				throw new FileLoadException("The WAV file is not PCM format.");
@@ -101,13 +102,21 @@ namespace MathcadFileAccess.Functions
 				for (long j = 0; j < header.NumChannels; j++) {
 					
 					if (header.BitsPerSample == 8) {
-						// 8-bit samples are stored as unsigned bytes 0 to 255; 16-bit samples are
-						// signed.
+						// 8-bit samples are stored as unsigned bytes 0 to 255; 16, 24 and 32-bit
+						// samples are signed.
 						matrix.unit.SetValue((TNumber)(double)reader.ReadByte(), new long[] { i, j});
 					}
 					
 					if (header.BitsPerSample == 16) {
 						matrix.unit.SetValue((TNumber)(double)reader.ReadInt16(), new long[] { i, j});
+					}
+					
+					if (header.BitsPerSample == 24) {
+						matrix.unit.SetValue((TNumber)(double)(reader.ReadUInt16() | reader.ReadSByte() << 16), new long[] { i, j});
+					}
+					
+					if (header.BitsPerSample == 32) {
+						matrix.unit.SetValue((TNumber)(double)reader.ReadInt32(), new long[] { i, j});
 					}
 					
 				}

@@ -67,13 +67,13 @@ namespace MathcadFileAccess.Functions
 					
 					// A bare file name is resolved against the folder of the open worksheet,
 					// not the process working directory, before the existence check.
-					if (string.IsNullOrEmpty(Path.GetDirectoryName(path))) {
+					if (string.IsNullOrEmpty(Path.GetDirectoryName(path)) && !string.IsNullOrEmpty(context.FileName)) {
 						path = Path.Combine(Path.GetDirectoryName(context.FileName), path);
 					}
 					
 					if (File.Exists(path)) {
 						
-						var img = (Bitmap)Image.FromFile(path);
+						using var img = (Bitmap)Image.FromFile(path);
 						
 						// Only these two formats have one byte per channel with blue first, which
 						// the indexing below depends on.

@@ -62,12 +62,12 @@ namespace MathcadFileAccess.Functions
                         var path1 = expression.Text.Replace("\"", "");
                         // A bare filename is resolved against the folder of the current
                         // worksheet file before the existence check.
-                        if (String.IsNullOrEmpty(Path.GetDirectoryName(path1)))
+                        if (String.IsNullOrEmpty(Path.GetDirectoryName(path1)) && !String.IsNullOrEmpty(context.FileName))
                             path1 = Path.Combine(Path.GetDirectoryName(context.FileName), path1);
                         if (File.Exists(path1))
                         {
                             // The cast throws for images that are not bitmaps.
-                            var bitmap = (Bitmap)Image.FromFile(path1);
+                            using var bitmap = (Bitmap)Image.FromFile(path1);
 
                             // Only these two layouts are read byte by byte below. 32bpp images
                             // with alpha and indexed images are rejected.

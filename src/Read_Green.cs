@@ -65,7 +65,7 @@ namespace MathcadFileAccess.Functions
                 string physical_path = filename.Text.Replace("\"", "");
 
                 // A bare file name resolves against the worksheet's folder, as in WRITEBIN.
-                if (string.IsNullOrEmpty(Path.GetDirectoryName(physical_path)))
+                if (string.IsNullOrEmpty(Path.GetDirectoryName(physical_path)) && !string.IsNullOrEmpty(context.FileName))
                 {
                     string currentDirectory = Path.GetDirectoryName(((ActionContext)context).FileName);
                     physical_path = Path.Combine(currentDirectory, physical_path);
@@ -73,7 +73,7 @@ namespace MathcadFileAccess.Functions
 
                 if (File.Exists(physical_path))
                 {
-                    Bitmap image = (Bitmap)Bitmap.FromFile(physical_path);
+                    using Bitmap image = (Bitmap)Bitmap.FromFile(physical_path);
 
                     // Only 24 and 32 bit layouts are accepted, because the index arithmetic below
                     // assumes one byte per channel, with green at offset 1 in each pixel.

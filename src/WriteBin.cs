@@ -148,8 +148,8 @@ namespace MathcadFileAccess.Functions
             EndianAwareBinaryWriter writer;
 
             // A name with no directory part is placed next to the worksheet file, so the result
-            // does not depend on the process's current directory.
-            if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text)))
+            // does not depend on the process's current directory once the worksheet is saved.
+            if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text)) && !string.IsNullOrEmpty(context.FileName))
             {
                 string currentDirectory = Path.GetDirectoryName(((ActionContext)context).FileName);
                 string physical_path = Path.Combine(currentDirectory, filename.Text);

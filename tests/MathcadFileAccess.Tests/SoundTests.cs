@@ -34,12 +34,16 @@ namespace MathcadFileAccess.Tests
         }
 
         [Fact]
-        public void READWAV_gives_signed_16_bit_and_unsigned_8_bit_samples_a_row_per_frame()
+        public void READWAV_gives_signed_16_24_and_32_bit_and_unsigned_8_bit_samples_a_row_per_frame()
         {
             SaveWav("stereo.wav", 1, 2, 16, new short[] { 1, -2, 300, -400 }.SelectMany(BitConverter.GetBytes).ToArray());
             Assert.Equal("mat(1,-2,300,-400,2,2)", Host.Call(Sheet, "READWAV", "\"stereo.wav\""));
             SaveWav("mono.wav", 1, 1, 8, new byte[] { 0, 128, 255 });
             Assert.Equal("mat(0,128,255,3,1)", Host.Call(Sheet, "READWAV", "\"mono.wav\""));
+            SaveWav("24.wav", 1, 2, 24, new byte[] { 1, 0, 0, 0xfe, 0xff, 0xff, 0, 0, 0x80, 0xff, 0xff, 0x7f });
+            Assert.Equal("mat(1,-2,-8388608,8388607,2,2)", Host.Call(Sheet, "READWAV", "\"24.wav\""));
+            SaveWav("32.wav", 1, 1, 32, BitConverter.GetBytes(-70000));
+            Assert.Equal("mat(-70000,1,1)", Host.Call(Sheet, "READWAV", "\"32.wav\""));
         }
 
         [Fact]
