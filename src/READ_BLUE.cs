@@ -65,7 +65,7 @@ namespace MathcadFileAccess.Functions
 				} else {
 					var path = filename.Text.Replace("\"", "");
 					
-					// A bare file name is resolved against the folder of the open worksheet,
+					// A bare file name is resolved against the folder of a saved worksheet,
 					// not the process working directory, before the existence check.
 					if (string.IsNullOrEmpty(Path.GetDirectoryName(path)) && !string.IsNullOrEmpty(context.FileName)) {
 						path = Path.Combine(Path.GetDirectoryName(context.FileName), path);
