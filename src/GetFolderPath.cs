@@ -54,10 +54,10 @@ namespace MathcadFileAccess.Functions
             try {
                 // The double is truncated toward zero before the enum cast, so 5.9 selects folder
                 // 5.
-                Environment.SpecialFolder cmd = (Environment.SpecialFolder)((int)args[0].obj.ToDouble());
+                Environment.SpecialFolder folder = (Environment.SpecialFolder)((int)args[0].obj.ToDouble());
                 // The path is wrapped in double quotes so the worksheet treats it as text,
                 // matching how the other functions strip quotes from text arguments.
-                result = new TDouble($"\"{ Environment.GetFolderPath(cmd) }\"");
+                result = new TDouble($"\"{ Environment.GetFolderPath(folder) }\"");
             }
             catch
             {

@@ -84,12 +84,12 @@ namespace MathcadFileAccess.Functions
                             IntPtr scan0 = bmData.Scan0;
                             // Total buffer size, with each row padded to Stride bytes; for
                             // example, width 5 at 24bpp uses 15 bytes but has a Stride of 16.
-                            int stride = bmData.Stride * bitmap.Height;
-                            byte[] pixels = new byte[stride];
+                            int bytes = bmData.Stride * bitmap.Height;
+                            byte[] pixels = new byte[bytes];
 
                             // The copy must happen before UnlockBits, because Scan0 is only valid
                             // while the bits are locked.
-                            Marshal.Copy(scan0, pixels, 0, stride);
+                            Marshal.Copy(scan0, pixels, 0, bytes);
                             bitmap.UnlockBits(bmData);
 
                             // 3 bytes per pixel for 24bpp and 4 for 32bpp.

@@ -103,16 +103,16 @@ namespace MathcadFileAccess.Functions
                     // The result has one row per image line and one column per pixel, and each
                     // value lies in 0..255.
                     TMatrix matrix = new TMatrix(new TNumber[rows, columns]);
-                    for (int counter = 0; counter < rows; ++counter)
+                    for (int row = 0; row < rows; ++row)
                     {
-                        int currentLine = bmpData.Stride * counter;
-                        for (int counter2 = 0; counter2 < columns; ++counter2)
+                        int currentLine = bmpData.Stride * row;
+                        for (int column = 0; column < columns; ++column)
                         {
                             // Pixel memory is ordered blue, green, red, so +1 selects green. For
                             // example, with 24bpp and a stride of 12, row 2, column 3 is read at
                             // 24 + 9 + 1 = 34.
-                            int pos = currentLine + counter2 * bytesPerPixel + 1;
-                            matrix[counter, counter2] = rgbValues[pos];
+                            int pos = currentLine + column * bytesPerPixel + 1;
+                            matrix[row, column] = rgbValues[pos];
                         }
                     }
                     result = matrix.ToTerms();

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using SMath.Manager;
 using SMath.Math;
 using SMath.Math.Numeric;
-using F = System.Math;
 
 namespace MathcadFileAccess.Functions
 {
@@ -85,12 +84,12 @@ namespace MathcadFileAccess.Functions
                             IntPtr scan0 = bmData.Scan0;
                             // Total buffer size. Each row is padded to Stride bytes; for example,
                             // width 5 at 24bpp uses 15 bytes but has a Stride of 16.
-                            int stride = bmData.Stride * bitmap.Height;
-                            byte[] pixels = new byte[stride];
+                            int bytes = bmData.Stride * bitmap.Height;
+                            byte[] pixels = new byte[bytes];
 
                             // The copy must happen before UnlockBits, because Scan0 is only valid
                             // while the bits are locked.
-                            Marshal.Copy(scan0, pixels, 0, stride);
+                            Marshal.Copy(scan0, pixels, 0, bytes);
                             bitmap.UnlockBits(bmData);
 
                             // 3 bytes per pixel for 24bpp and 4 for 32bpp; the fourth byte is
@@ -112,16 +111,15 @@ namespace MathcadFileAccess.Functions
                                 {
                                     int Xcoordinates = CurrentLine + X * PixelSize;
 
-                                    // In these formats the first byte in memory is blue, but the
-                                    // plain average does not depend on channel order.
-                                    double R = 1.0 * pixels[Xcoordinates++];
-                                    double G = 1.0 * pixels[Xcoordinates++];
-                                    double B = 1.0 * pixels[Xcoordinates++];
+                                    // In these formats the bytes in memory are blue, green, red.
+                                    double B = pixels[Xcoordinates++];
+                                    double G = pixels[Xcoordinates++];
+                                    double R = pixels[Xcoordinates++];
 
                                     // Math.Round rounds halves to even: (10+20+31)/3 = 20.33 gives
                                     // 20, and 20.5 also gives 20. The result is at most 255, so it
                                     // fits in a byte.
-                                    output[Y, X] = (byte)F.Round((B + G + R) / 3);
+                                    output[Y, X] = (byte)Math.Round((R + G + B) / 3);
                                 }
                             }
 

@@ -108,35 +108,35 @@ namespace MathcadFileAccess.Functions
                 throw new ArgumentOutOfRangeException("File type must be a string");
             filetype.Text = filetype.Text.Replace("\"", "");
 
-            FileType FileType = FileType.ftnone;
+            FileType filetypeParsed = FileType.ftnone;
 
             if (filetype.Text.Equals("byte"))
             {
-                FileType = FileType.ftbyte;
+                filetypeParsed = FileType.ftbyte;
             }
             else if (filetype.Text.Equals("double"))
             {
-                FileType = FileType.ftdouble;
+                filetypeParsed = FileType.ftdouble;
             }
             else if (filetype.Text.Equals("float"))
             {
-                FileType = FileType.ftfloat;
+                filetypeParsed = FileType.ftfloat;
             }
             else if (filetype.Text.Equals("int16"))
             {
-                FileType = FileType.ftint16;
+                filetypeParsed = FileType.ftint16;
             }
             else if (filetype.Text.Equals("int32"))
             {
-                FileType = FileType.ftint32;
+                filetypeParsed = FileType.ftint32;
             }
             else if (filetype.Text.Equals("uint16"))
             {
-                FileType = FileType.ftuint16;
+                filetypeParsed = FileType.ftuint16;
             }
             else if (filetype.Text.Equals("uint32"))
             {
-                FileType = FileType.ftuint32;
+                filetypeParsed = FileType.ftuint32;
             }
             else
             {
@@ -171,7 +171,7 @@ namespace MathcadFileAccess.Functions
             {
                 for (long col = 0; col < cols; col++)
                 {
-                    switch (FileType)
+                    switch (filetypeParsed)
                     {
                         case FileType.ftbyte:
                             // Only the real part is written. Integer casts truncate toward zero,
