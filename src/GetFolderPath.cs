@@ -62,7 +62,7 @@ namespace MathcadFileAccess.Functions
             catch
             {
                 // result becomes empty text, and the exception still propagates to the caller.
-                result = new TDouble($"\"\"");
+                result = new TDouble("\"\"");
                 throw;
             }
 

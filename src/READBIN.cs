@@ -134,7 +134,7 @@ namespace MathcadFileAccess.Functions
 					throw new ArgumentOutOfRangeException($"Unknown file type: \"{filetype}\"");
 				}
 				
-				using var reader = new EndianAwareBinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read), (endian != 0) ? false : true);
+				using var reader = new EndianAwareBinaryReader(File.Open(filename.Text, FileMode.Open, FileAccess.Read), endian == 0);
 				
 				reader.BaseStream.Seek(skip, SeekOrigin.Begin);
 				

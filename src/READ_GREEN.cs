@@ -67,7 +67,7 @@ namespace MathcadFileAccess.Functions
                 // A bare file name resolves against the worksheet's folder, as in WRITEBIN.
                 if (string.IsNullOrEmpty(Path.GetDirectoryName(physical_path)) && !string.IsNullOrEmpty(context.FileName))
                 {
-                    string currentDirectory = Path.GetDirectoryName(((ActionContext)context).FileName);
+                    string currentDirectory = Path.GetDirectoryName(context.FileName);
                     physical_path = Path.Combine(currentDirectory, physical_path);
                 }
 

@@ -26,8 +26,7 @@ namespace MathcadFileAccess.Functions
         }
         public SMath.Manager.TermInfo GetTermInfo(string lang)
         {
-            KeyValuePair<string, string> temp = description.Find(x => x.Key.Equals("ENG"));
-            string descr = temp.Value;
+            string descr = description.Find(x => x.Key.Equals("ENG")).Value;
             foreach (KeyValuePair<string, string> pair in description)
             {
                 if (pair.Key.Equals(lang))
@@ -151,7 +150,7 @@ namespace MathcadFileAccess.Functions
             // does not depend on the process's current directory once the worksheet is saved.
             if (string.IsNullOrEmpty(Path.GetDirectoryName(filename.Text)) && !string.IsNullOrEmpty(context.FileName))
             {
-                string currentDirectory = Path.GetDirectoryName(((ActionContext)context).FileName);
+                string currentDirectory = Path.GetDirectoryName(context.FileName);
                 string physical_path = Path.Combine(currentDirectory, filename.Text);
                 // The writer's flag is true when the endian argument is zero, so zero selects one
                 // byte order and any other value the other.
@@ -179,7 +178,7 @@ namespace MathcadFileAccess.Functions
                             writer.Write((byte)matrixvalue.unit[row, col].Re().obj.ToDouble());
                             break;
                         case FileType.ftdouble:
-                            writer.Write((double)matrixvalue.unit[row, col].Re().obj.ToDouble());
+                            writer.Write(matrixvalue.unit[row, col].Re().obj.ToDouble());
                             break;
                         case FileType.ftfloat:
                             writer.Write((float)matrixvalue.unit[row, col].Re().obj.ToDouble());

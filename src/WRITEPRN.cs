@@ -58,8 +58,7 @@ namespace MathcadFileAccess.Functions
 		public bool NumericEvaluation(Term value, TNumber[] args, ref TNumber result)
 		{
 			// Returns 0 for every input.
-			TNumber res = 0;
-			result = res;
+			result = 0;
 			return true;
 		}
 	}
