@@ -212,8 +212,6 @@ namespace MathcadFileAccess.Functions
 					}
 				}
 				
-				reader.Close();
-				
 				result = matrix.ToTerms();
 				
 			} catch {

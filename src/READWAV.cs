@@ -122,8 +122,6 @@ namespace MathcadFileAccess.Functions
 				}
 			}
 			
-			reader.Close();
-			
 			result = matrix.ToTerms();
 			
 			return true;
